@@ -120,7 +120,7 @@ namespace LI_Communicator
 
         private void ConnectDeviceForm_FormClosing(object sender, FormClosingEventArgs e)
         {            
-            if (!canceled)  //normal working mode
+            if (!canceled && this.DialogResult != DialogResult.Cancel)  //normal working mode
             {
                 canceled = false;
                 //enable disconnect ability
