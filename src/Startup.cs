@@ -70,9 +70,10 @@ namespace LI_Communicator
         {
             //reads the file with the stored values
             //1 line per value: firmware|voice|port|static
+            TextReader tr = null;
             try
             {
-                TextReader tr = new StreamReader((curDirectory + "\\settings.ini"));
+                tr = new StreamReader((curDirectory + "\\settings.ini"));
                 
                 String line1 = tr.ReadLine(); //line 1
                 String line2 = tr.ReadLine(); //line 2
@@ -83,9 +84,6 @@ namespace LI_Communicator
                 voicePath = line2.Substring( line2.IndexOf("=") + 1, (line2.Length - (line2.IndexOf("=") + 1)));
                 comPort = line3.Substring(line3.IndexOf("=") + 1, (line3.Length - (line3.IndexOf("=") + 1)));
                 useStaticChecked = line4.Substring(line4.IndexOf("=") + 1, (line4.Length - (line4.IndexOf("=") + 1)));
-
-                tr.Close();
-                
             }
             catch (FileNotFoundException)
             {
@@ -94,6 +92,11 @@ namespace LI_Communicator
             catch (Exception)
             {
                 //ignore annoying error
+            }
+            finally
+            {
+                //also closed when a line is missing, else the file stays open and can't be rewritten
+                if (tr != null) tr.Close();
             }
         }
 
