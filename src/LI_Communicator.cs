@@ -239,11 +239,18 @@ namespace LI_Communicator
             if (ofd.ShowDialog(this) == DialogResult.OK) { tb_Voice.Text = ofd.FileName; }
         }
 
-        private void tb_Firmware_TextChanged(object sender, EventArgs e) { new Startup(tb_Firmware.Text, null, null, dir); }
+        private void tb_Firmware_TextChanged(object sender, EventArgs e) { Store(() => new Startup(tb_Firmware.Text, null, null, dir)); }
 
-        private void tb_Voice_TextChanged(object sender, EventArgs e) { new Startup(null, tb_Voice.Text, null, dir); }
+        private void tb_Voice_TextChanged(object sender, EventArgs e) { Store(() => new Startup(null, tb_Voice.Text, null, dir)); }
 
-        private void chk_Static_CheckedChanged(object sender, EventArgs e) { new Startup(null, null, chk_Static.Checked ? "Y" : "N", dir); }
+        private void chk_Static_CheckedChanged(object sender, EventArgs e) { Store(() => new Startup(null, null, chk_Static.Checked ? "Y" : "N", dir)); }
+
+        //writes to settings.ini; shows when that fails (file missing or locked)
+        private void Store(Action write)
+        {
+            try { write(); }
+            catch (Exception ex) { lbl_Status.Text = "Nicht gespeichert: " + ex.Message; }
+        }
 
         private void btn_Connect_Click(object sender, EventArgs e)
         {
@@ -298,7 +305,7 @@ namespace LI_Communicator
                 return;
             }
             tm.Stop();
-            new Startup(portName, dir);
+            Store(() => new Startup(portName, dir));
             ParseVersionAndDate();
             ParseSettings();
             lbl_Version.Text = version;

@@ -199,7 +199,8 @@ namespace LI_Communicator
             }
             catch (Exception)
             {
-                //ignore annoying error
+                //the setting is not stored: the caller shows why
+                throw;
             }
         }
     }

@@ -87,6 +87,15 @@ namespace LI_Communicator.Tests
         }
 
         [Fact]
+        public void APortThatCannotBeStoredIsShownAndTheDeviceIsStillRead()
+        {
+            form.dir = Path.Combine(Application.StartupPath, "missing");
+            Connect(plug + " 9 " + memory);
+            Assert.Equal("Software version: 1.0 Stand-in", form.lbl_Version.Text);
+            Assert.StartsWith("Nicht gespeichert: ", form.lbl_Status.Text);
+        }
+
+        [Fact]
         public void PortWhereNothingAnswersIsRetried()
         {
             Connect("socat PTY,link=/dev/ttyUSB9,raw,echo=0 PTY");
