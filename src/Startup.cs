@@ -96,7 +96,7 @@ namespace LI_Communicator
             finally
             {
                 //also closed when a line is missing, else the file stays open and can't be rewritten
-                if (tr != null) tr.Close();
+                if (tr != null) { tr.Close(); }
             }
         }
 
