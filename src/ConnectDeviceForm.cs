@@ -96,7 +96,7 @@ namespace LI_Communicator
         private void btn_Cancel_Click(object sender, EventArgs e)
         {
             canceled = true;
-            parentForm.resetVaribles();
+            parentForm.resetVariables();
             parentForm.btn_Disconnect_Click(null, null);
             this.Close();
         }

@@ -254,7 +254,7 @@ namespace LI_Communicator
 
         private void btn_Connect_Click(object sender, EventArgs e)
         {
-            resetVaribles();
+            resetVariables();
             canceled = false;
             lbl_Status.Text = "";
             btn_Connect.Enabled = false;
@@ -324,7 +324,7 @@ namespace LI_Communicator
             btn_Write.Enabled = false;
         }
 
-        public void resetVaribles()
+        public void resetVariables()
         {
             version = null;
             date = null;
