@@ -384,7 +384,7 @@ namespace LI_Communicator
 
             settings.jamDuration = (int)nud_JamDuration.Value;
             settings.nValue = (int)nud_nValue.Value;
-            b.ss = (int)nud_Sensitivity.Value;
+            b.sensorSensitivity = (int)nud_Sensitivity.Value;
         }
     }
 }

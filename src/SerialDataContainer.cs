@@ -129,7 +129,7 @@ namespace LI_Communicator
 
         public struct b
         {
-            public static int ss;
+            public static int sensorSensitivity;
 
             public enum enableLaserAlly { ENABLED = 0x00, DISABLED = 0x40 };
             public enum enableRiegl { ENABLED = 0x00, DISABLED = 0x20 };
@@ -190,7 +190,7 @@ namespace LI_Communicator
             nb += settings.enableLaserAlly;
             nb += settings.enableRiegl;
             nb += settings.enableTrafficPatrol;
-            nb += b.ss;
+            nb += b.sensorSensitivity;
 
             SUM = settings.SIAP + settings.SIArt + settings.psd + nk + nw + na + nb;
         }
